@@ -431,11 +431,11 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			for (int windowId = 1; windowId <= numWindows; windowId++)
 			{
 				var windowIdString = application.EvalMapBasicCommand(String.Format("WindowID({0})", windowId));
-				var winTypeString = String.Format("WindowInfo({0}, 3)", windowId);
+				var winTypeString = String.Format("WindowInfo({0}, 3)", windowIdString);
 				var winTypeNum = application.EvalMapBasicCommand(winTypeString);
 
 				//Only accept one Mapper/Browser
-				var stealthyString = String.Format("WindowInfo({0}, 49)", windowId);
+				var stealthyString = String.Format("WindowInfo({0}, 49)", windowIdString);
 				var stealthyNum = application.EvalMapBasicCommand(stealthyString);
 
 				// Mapper and Browser windows count only when attribute 49 is 0; other types count
@@ -685,7 +685,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 					// is written.
 					if (mapperItemId != -1)
 					{
-						var mapperItemUettId = GetFrameUniqueId(application, layoutWindowId, mapperItemId, pageIndex);
+						var mapperItemUettId = GetFrameUniqueId(application, layoutWindowId, mapperItemId, mapperItemPageIndex);
 						// Legend and mapper get the same value, the mapper frame's unique id, so
 						// either can be found from the other after a restart.
 						SetFrameMetadataValue(application, itemId, "MapperFrameAssociationId", mapperItemUettId);

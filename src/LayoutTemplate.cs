@@ -535,6 +535,48 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			}
 		}
 
+		private void AddContextMenuItemMap(IContextMenu contextMenu)
+		{
+			if (_insertMapMenuItem != null)
+				return;
+
+			_insertMapMenuItem = AddContextMenuItemInsertWindow(contextMenu, WindowType.Mapper, "InsertMapMenuItem", Resource.Command_InsertMap_Label, Resource.Command_InsertMap_Tooltip_Description, Resource.Command_InsertMap_Tooltip_Text, "insertMap_16x16.png");
+		}
+
+		private void AddContextMenuItemBrowser(IContextMenu contextMenu)
+		{
+			if (_insertBrowserMenuItem != null)
+				return;
+
+			_insertBrowserMenuItem = AddContextMenuItemInsertWindow(contextMenu, WindowType.Browser, "InsertBrowserMenuItem", Resource.Command_InsertBrowser_Label, Resource.Command_InsertBrowser_Tooltip_Description, Resource.Command_InsertBrowser_Tooltip_Text, "insertBrowser_16x16.png");
+		}
+
+		/// <summary>
+		/// Adds an item that puts the one open window of the given type in the selected frame. With
+		/// no such window, or more than one, no item is added and null is returned.
+		/// </summary>
+		private IContextMenuMenuItem AddContextMenuItemInsertWindow(IContextMenu contextMenu, WindowType windowType, string name, string label, string toolTipDescription, string toolTipText, string imageName)
+		{
+			if (LayoutHelper.IsMorethanOneWinTypeOpened(MapInfoApplication, windowType, out var windowId) || windowId == 0)
+				return null;
+
+			var menuItem = contextMenu.Controls.Add(name, label, ControlType.StaticMenuItem) as IContextMenuMenuItem;
+			if (menuItem != null)
+			{
+				menuItem.ToolTip = new MapInfoRibbonToolTip
+				{
+					ToolTipDescription = toolTipDescription,
+					ToolTipText = toolTipText
+				};
+				menuItem.SmallIcon = PathToUri("pack://application:,,,/MapInfo.StyleResources;component/Images/Layout/" + imageName);
+				// The command puts the window with this id in the selected frame.
+				menuItem.Command = new CommandViewToContractAddInAdapter(InsertMapBrowserCommand);
+				menuItem.CommandParameter = windowId;
+			}
+
+			return menuItem;
+		}
+
 		private void AddContextMenuItemImage(IContextMenu contextMenu)
 		{
 			if (_insertImageMenuItem != null)

@@ -199,7 +199,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
             var thumbnailPath = fileName + "\\" + thumbnailName;
             var fileThumbnailPath = Path.Combine(templateFolderPath, thumbnailName);
 
-            var thumbnailWidth = LayoutTemplate.GalleryItemWidth;
+            double thumbnailWidth = LayoutTemplate.GalleryItemWidth;
             var thumbnailHeight = LayoutTemplate.GalleryIconHeight;
 
             if (width > height)

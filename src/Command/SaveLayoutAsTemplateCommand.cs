@@ -337,7 +337,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                 }
                 if(!LayoutHelper.DirectoryHasPermission(dialogViewModel.SelectedSaveOptionType(), FileSystemRights.Write))
                 {
-                    MessageBox.Show(string.Format(Resource.TemplateGalleryShared_DeleteAccess_Error, LayoutTemplateFileManager.Instance.TemplateTypeToFolderPath(dialogViewModel.SelectedSaveOptionType())), Resource.MB_IDS_ADDIN_NAME);
+                    MessageBox.Show(string.Format(Resource.TemplateGalleryShared_WriteAccess_Error, LayoutTemplateFileManager.Instance.TemplateTypeToFolderPath(dialogViewModel.SelectedSaveOptionType())), Resource.MB_IDS_ADDIN_NAME);
                     return;
                 }
                 var templateFiles = LayoutTemplateFileManager.Instance.TemplateTypeToTemplateFiles(dialogViewModel.SelectedSaveOptionType());
@@ -530,15 +530,15 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
             templateFile.AppendLine(printer);
         }
         /// <summary>
-        /// This returns true as soon as any one margin reads exactly "0". In that case the whole
+        /// This returns true only when all four margins read exactly "0". In that case the whole
         /// Margins clause is left out of the printer line. Empty margins do not count as zero.
         /// </summary>
         private bool IsMarginsZero(string leftMargin, string rightMargin, string topMargin, string bottomMargin)
         {
             if ((!string.IsNullOrEmpty(leftMargin) && leftMargin == "0")
-               || (!string.IsNullOrEmpty(rightMargin) && rightMargin == "0")
-               || (!string.IsNullOrEmpty(topMargin) && topMargin == "0")
-               || (!string.IsNullOrEmpty(bottomMargin) && bottomMargin == "0"))
+               && (!string.IsNullOrEmpty(rightMargin) && rightMargin == "0")
+               && (!string.IsNullOrEmpty(topMargin) && topMargin == "0")
+               && (!string.IsNullOrEmpty(bottomMargin) && bottomMargin == "0"))
 
             {
                 return true;
