@@ -66,10 +66,10 @@ namespace MapInfo.Types
             OpenedHelpIds.Add(contextHelpId);
         }
 
-        /// <summary>Puts a window of that id and kind in front; a null kind leaves none.</summary>
-        public void SetFrontWindow(int windowId, WindowType? windowType)
+        /// <summary>Puts a window of that id and kind in front.</summary>
+        public void SetFrontWindow(int windowId, WindowType windowType)
         {
-            FrontDocumentWindow = windowType == null ? null : new Window(windowId, windowType.Value);
+            FrontDocumentWindow = new Window(windowId, windowType);
         }
 
         /// <summary>The context menu of that id, made on first use.</summary>
