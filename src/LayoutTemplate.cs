@@ -191,7 +191,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				// The gallery and the save button are inserted relative to this index, at index +
 				// 1 and index + 2. If the group or button is missing, the index stays null and no
 				// ribbon controls are added.
-				_newLayoutButtonIndex = _layoutPageGroup?.Controls.IndexOf(_newLayoutButton);
+				_newLayoutButtonIndex = _newLayoutButton == null ? null : _layoutPageGroup?.Controls.IndexOf(_newLayoutButton);
 				if (_newLayoutButton != null)
 					_newLayoutButton.Visibility = Visibility.Collapsed;
 
@@ -230,9 +230,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				if (layoutPageGroup.Controls.Contains(_newLayoutGallery))
 					layoutPageGroup.Controls.Remove(_newLayoutGallery);
 			}
-			// This assumes Initialize found the stock button. _newLayoutButton is null when the
-			// TabLayout tab or the LayoutPage group was missing.
-			_newLayoutButton.Visibility = Visibility.Visible;
+			// _newLayoutButton is null when Initialize did not find the stock button.
+			if (_newLayoutButton != null)
+				_newLayoutButton.Visibility = Visibility.Visible;
 			RemoveContextMenuItems();
 
 			MapInfoEvent.HelpExecuted -= MapInfoEvent_HelpExecuted;

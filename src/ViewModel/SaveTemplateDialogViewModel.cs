@@ -141,6 +141,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.ViewModel
                 // changes Name.
                 _fileName = replaceString;
                 OnPropertyChanged(nameof(Name));//When updating property pass the property name itself
+                OnPropertyChanged(nameof(FileName));
             }
         }
 
@@ -233,8 +234,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.ViewModel
         private void OnSaveCommand(object obj)
         {
             // The limit of 71 characters applies to the typed Name, not to the filtered file name.
-            // A name that is too long keeps the dialog open.
-            if (Name.Length > 71)
+            // A name that is too long keeps the dialog open; no name at all closes it without a
+            // FileName, which the caller treats as nothing to save.
+            if (Name?.Length > 71)
             {
                 MessageBox.Show(string.Format(Resource.ErrorMessage_ErrorTemplateNameSize, 71), Resource.MB_IDS_ADDIN_NAME, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
