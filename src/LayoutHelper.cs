@@ -499,9 +499,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				? application.EvalMapBasicCommand(string.Format("LayoutPageItemInfo({0},{1},{2},11)",
 					windowInfo.WindowId, pageIndex, frameId))
 				: null;
-			// Item type 6 is the same code that SetMetadataContentTypeForMapperBrowserImageLegend
+			// This is the same item type that SetMetadataContentTypeForMapperBrowserImageLegend
 			// tags as "Image".
-			if (result != null && Convert.ToInt32(result) == 6)
+			if (result != null && (LayoutContentType)Convert.ToInt32(result) == LayoutContentType.Image)
 			{
 				return true;
 			}
@@ -637,7 +637,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				return; // No ItemType was found.
 			}
 
-			var itemType = Convert.ToInt32(result);
+			var itemType = (LayoutContentType)Convert.ToInt32(result);
 
 			// The Layout frame type affects the metadata state, if it is not the right value, it needs to be correct. 
 
@@ -645,7 +645,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				GetFrameMetadataValue(application, layoutWindowId, pageIndex, itemId, "ContentType");
 			// The new Layout frame type is 1, i.e. mapper with new ContentType setting attribute but
 			// metadata is not right.
-			if (itemType == 1 && "Mapper" != metadataContentType.Trim())
+			if (itemType == LayoutContentType.Mapper && "Mapper" != metadataContentType.Trim())
 			{
 				SetFrameMetadataValue(application, itemId, "ContentType", "Mapper");
 				return;
@@ -653,7 +653,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 
 			// The new Layout frame type is 2, i.e. browser with new ContentType setting attribute but
 			// metadata is not right.
-			if (itemType == 2 && "Browser" != metadataContentType.Trim())
+			if (itemType == LayoutContentType.Browser && "Browser" != metadataContentType.Trim())
 			{
 				SetFrameMetadataValue(application, itemId, "ContentType", "Browser");
 				return;
@@ -661,7 +661,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 
 			// The new Layout frame type is 6, i.e. image with new ContentType setting attribute but
 			// metadata is not right.
-			if (itemType == 6 && "Image" != metadataContentType.Trim())
+			if (itemType == LayoutContentType.Image && "Image" != metadataContentType.Trim())
 			{
 				SetFrameMetadataValue(application, itemId, "ContentType", "Image");
 				return;
@@ -669,7 +669,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 
 			// The new Layout frame type is 3, i.e. Legend with new ContentType setting attribute but
 			// metadata is not right.
-			if (itemType == 3 && "Legend" != metadataContentType.Trim())
+			if (itemType == LayoutContentType.Legend && "Legend" != metadataContentType.Trim())
 			{
 				SetFrameMetadataValue(application, itemId, "ContentType", "Legend");
 
@@ -765,7 +765,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 					}
 
 					// Mapper
-					if (Convert.ToInt32(frameType) == 1)
+					if ((LayoutContentType)Convert.ToInt32(frameType) == LayoutContentType.Mapper)
 					{
 						var id = application.EvalMapBasicCommand(String.Format("LayoutPageItemInfo({0},{1},{2},5)",
 							layoutWindowId, i, itemindex));
@@ -875,9 +875,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			{
 				var itemType = application.EvalMapBasicCommand(String.Format("LayoutPageItemInfo({0},{1},{2},11)", layoutWindowId, pageindex,
 					i));
-				// Only mapper frames (type 1) are compared, so the legend that shares the same
-				// association id is never returned.
-				if (itemType != null && Convert.ToInt32(itemType) == 1)
+				// Only mapper frames are compared, so the legend that shares the same association id
+				// is never returned.
+				if (itemType != null && (LayoutContentType)Convert.ToInt32(itemType) == LayoutContentType.Mapper)
 				{
 					var unitId = application.EvalMapBasicCommand(String.Format("LayoutItemMetadataValue({0},{1}, {2},\"{3}\")", layoutWindowId,
 						pageindex, i, "MapperFrameAssociationId"));

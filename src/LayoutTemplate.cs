@@ -354,9 +354,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 
 				// Add a custom filter to the gallery
 				_newLayoutGallery.AddFilter(Resource.TemplateGalleryAll_Label);
-				// 101002 is the help id shared by all of this add-in's controls, and
-				// MapInfoEvent_HelpExecuted matches on it.
-				_newLayoutGallery.ContextHelpIdentifier = 101002;
+				// The help id is shared by all of this add-in's controls, and MapInfoEvent_HelpExecuted
+				// matches on it.
+				_newLayoutGallery.ContextHelpIdentifier = LayoutHelper.ContextHelpIdentifier;
 
 				if (_layoutGalleryImportMenu == null)
 				{
@@ -369,7 +369,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 							ToolTipDescription = Resource.TemplateImportToolTipDescription,
 							ToolTipText = Resource.TemplateImportToolTipText
 						};
-						_layoutGalleryImportMenu.ContextHelpIdentifier = 101002;
+						_layoutGalleryImportMenu.ContextHelpIdentifier = LayoutHelper.ContextHelpIdentifier;
 						_layoutGalleryImportMenu.SmallIcon = PathToUri(string.Format("pack://addinorigin:,,,/file:///{0};component/Images/Import_32x32.png", new Uri(Assembly.GetExecutingAssembly().CodeBase).AbsolutePath));
 						_layoutGalleryImportMenu.LargeIcon = PathToUri(string.Format("pack://addinorigin:,,,/file:///{0};component/Images/Import_32x32.png", new Uri(Assembly.GetExecutingAssembly().CodeBase).AbsolutePath));
 						_layoutGalleryImportMenu.Command = CommandAdapters.ViewToContractAdapter(GalleryImportCommand);
@@ -815,7 +815,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				galleryItem.TextWidth = GalleryItemWidth - 4;
 				galleryItem.TextHeight = GalleryTextHeight;
 				galleryItem.TextTrimming = TextTrimming.CharacterEllipsis;
-				galleryItem.ContextHelpIdentifier = 101002;
+				galleryItem.ContextHelpIdentifier = LayoutHelper.ContextHelpIdentifier;
 				galleryItem.IconHeight = GalleryIconHeight;
 				galleryItem.IconWidth = GalleryItemWidth - 6;
 				galleryItem.Stretch = Stretch.Uniform;
@@ -853,7 +853,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 					newGalleryItem.LargeIcon = new Uri(Path.Combine(templateBasePath, layoutTemplateFile.ThumbnailPath), UriKind.RelativeOrAbsolute);
 
 				// Define Context Help Identifier
-				newGalleryItem.ContextHelpIdentifier = 101002;
+				newGalleryItem.ContextHelpIdentifier = LayoutHelper.ContextHelpIdentifier;
 				newGalleryItem.Orientation = Orientation.Vertical;
 				newGalleryItem.TextWidth = GalleryItemWidth - 4;
 				newGalleryItem.TextHeight = GalleryTextHeight;
@@ -1207,7 +1207,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 					// swallows the error, so help is simply not shown.
 					if (e.ContextHelpIdentifier != null)
 						contextHelpIdentifier = int.Parse(e.ContextHelpIdentifier.ToString());
-					if (e.ControlId == _saveLayoutAsTemplateRibbonButton.ControlId || 101002 == contextHelpIdentifier || e.ControlId == _newLayoutButton.ControlId)
+					if (e.ControlId == _saveLayoutAsTemplateRibbonButton.ControlId || LayoutHelper.ContextHelpIdentifier == contextHelpIdentifier || e.ControlId == _newLayoutButton.ControlId)
 						LayoutHelper.ShowHelp(MapInfoApplication);
 				}
 				catch (Exception)

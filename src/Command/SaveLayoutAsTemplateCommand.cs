@@ -1026,28 +1026,28 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
         /// <returns></returns>
         private string GetNextNameString(int layoutWindowId, int itemType)
         {
-            // Only itemType values 1, 2 and 3 produce a name; any other value returns null. The
-            // counter keeps counting until it finds a name not in _itemNamelist. For example, if
-            // "<Map>-1" and "<Map>-2" already exist and _mapIndex is 1, the result is "<Map>-3"
-            // and _mapIndex is left at 4.
+            // Only the Mapper, Browser and Legend item types produce a name; any other value returns
+            // null. The counter keeps counting until it finds a name not in _itemNamelist. For
+            // example, if "<Map>-1" and "<Map>-2" already exist and _mapIndex is 1, the result is
+            // "<Map>-3" and _mapIndex is left at 4.
             string name = null;
-            switch (itemType)
+            switch ((LayoutContentType)itemType)
             {
-                case 1:
+                case LayoutContentType.Mapper:
                     name = string.Format("{0}-{1}", Resource.Map, _mapIndex++);
                     while (_itemNamelist.Contains(name))
                     {
                         name = string.Format("{0}-{1}", Resource.Map, _mapIndex++);
                     }
                     break;
-                case 2:
+                case LayoutContentType.Browser:
                     name = string.Format("{0}-{1}", Resource.Browser, _browserIndex++);
                     while (_itemNamelist.Contains(name))
                     {
                         name = string.Format("{0}-{1}",Resource.Browser, _browserIndex++);
                     }
                     break;
-                case 3:
+                case LayoutContentType.Legend:
                     name = string.Format("{0}-{1}", Resource.Legend, _legendIndex++);
                     while (_itemNamelist.Contains(name))
                     {
