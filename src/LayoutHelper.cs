@@ -426,11 +426,11 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			}
 
 			var numWindows = Convert.ToInt32(application.EvalMapBasicCommand("NumWindows()"));
-			var num = 0;
+			var matchCount = 0;
 
-			for (int windowId = 1; windowId <= numWindows; windowId++)
+			for (int position = 1; position <= numWindows; position++)
 			{
-				var windowIdString = application.EvalMapBasicCommand(String.Format("WindowID({0})", windowId));
+				var windowIdString = application.EvalMapBasicCommand(String.Format("WindowID({0})", position));
 				var winTypeString = String.Format("WindowInfo({0}, 3)", windowIdString);
 				var winTypeNum = application.EvalMapBasicCommand(winTypeString);
 
@@ -445,14 +445,14 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				     // Verify the winType is Mapper or Browser 
 				     Convert.ToInt32(stealthyNum) == 0))
 				{
-					num++;
+					matchCount++;
 					// winId ends as the id of the last matching window found, or stays 0 when none
 					// match.
 					winId = Convert.ToInt32(windowIdString);
 				}
 			}
 			// One matching window returns false; it takes two or more to return true.
-			return num > 1;
+			return matchCount > 1;
 		}
 
 		/// <summary>
@@ -530,24 +530,24 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 		/// Get the select frames id list.
 		/// </summary>
 		/// <param name="application">Current MI application </param>
-		/// <param name="windowInfo">The specific LayoutWindow's Id</param>
+		/// <param name="layoutWindowId">The specific LayoutWindow's Id</param>
 		/// <returns>selected frameIdList</returns>
-		public static List<int> GetSelectedFrameIds(IMapInfoPro application, int windowInfo)
+		public static List<int> GetSelectedFrameIds(IMapInfoPro application, int layoutWindowId)
 		{
 			// The list holds 1-based item indexes on the current page, not unique ids; a null
 			// application gives an empty list.
 			var selectedFrameIds = new List<int>();
 			if (application != null)
 			{
-				var curPageindex = GetLayoutCurrentPage(application, windowInfo);
+				var curPageindex = GetLayoutCurrentPage(application, layoutWindowId);
 				var framesCount =
 					Convert.ToInt32(application.EvalMapBasicCommand(String.Format(
-						"LayoutPageItemInfo({0}, {1}, -1, 22)", windowInfo, curPageindex)));
+						"LayoutPageItemInfo({0}, {1}, -1, 22)", layoutWindowId, curPageindex)));
 				for (var i = 1; i <= framesCount; i++)
 				{
 					// Only the exact reply "T" marks an item as selected.
 					if (application.EvalMapBasicCommand(String.Format("LayoutPageItemInfo({0},{1},{2},6)",
-						    windowInfo, curPageindex, i)) == "T")
+						    layoutWindowId, curPageindex, i)) == "T")
 					{
 						selectedFrameIds.Add(i);
 					}
@@ -685,11 +685,11 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 					// is written.
 					if (mapperItemId != -1)
 					{
-						var mapperItemUettId = GetFrameUniqueId(application, layoutWindowId, mapperItemId, mapperItemPageIndex);
+						var mapperItemUniqueId = GetFrameUniqueId(application, layoutWindowId, mapperItemId, mapperItemPageIndex);
 						// Legend and mapper get the same value, the mapper frame's unique id, so
 						// either can be found from the other after a restart.
-						SetFrameMetadataValue(application, itemId, "MapperFrameAssociationId", mapperItemUettId);
-						SetFrameMetadataValue(application, mapperItemId, "MapperFrameAssociationId", mapperItemUettId);
+						SetFrameMetadataValue(application, itemId, "MapperFrameAssociationId", mapperItemUniqueId);
+						SetFrameMetadataValue(application, mapperItemId, "MapperFrameAssociationId", mapperItemUniqueId);
 						//Set mapper also.
 					}
 				}

@@ -80,7 +80,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 
 		public ICommand RemoveFrameCommand => _removeFrameCommand ?? (_removeFrameCommand = new RelayCommand(OnRemoveFrameCommand));
 
-		public ICommand InsertLegendCommand => _insertLegendCommand ?? (_insertLegendCommand = new RelayCommand(OnInsertlegendCommand));
+		public ICommand InsertLegendCommand => _insertLegendCommand ?? (_insertLegendCommand = new RelayCommand(OnInsertLegendCommand));
 
 		/// <summary>
 		/// Remove Content is always enabled; the menu item is added only when some selected frame
@@ -177,7 +177,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 				LayoutHelper.MiLocale = locale;
 
 			MapInfoEvent.HelpExecuted += MapInfoEvent_HelpExecuted;
-			MapInfoEvent.LayoutFrameChanged += MapInfoEvent_LayouFrameChanged;
+			MapInfoEvent.LayoutFrameChanged += MapInfoEvent_LayoutFrameChanged;
 			MapInfoEvent.LayoutSelectionChanged += MapInfoEvent_LayoutSelectionChanged;
 
 			try
@@ -236,7 +236,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			RemoveContextMenuItems();
 
 			MapInfoEvent.HelpExecuted -= MapInfoEvent_HelpExecuted;
-			MapInfoEvent.LayoutFrameChanged -= MapInfoEvent_LayouFrameChanged;
+			MapInfoEvent.LayoutFrameChanged -= MapInfoEvent_LayoutFrameChanged;
 			MapInfoEvent.LayoutSelectionChanged -= MapInfoEvent_LayoutSelectionChanged;
 
 			UnBindToCollectionChanged();
@@ -250,12 +250,12 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			return Resource.ResourceManager.GetString("MB_" + stringDefine) ?? string.Empty;
 		}
 
-		private void OnInsertlegendCommand(object obj)
+		private void OnInsertLegendCommand(object obj)
 		{
 			var validMapCross = true;
 			var window = LayoutHelper.GetActiveLayoutwindow(MapInfoApplication);
 			var selectedFrameIds = LayoutHelper.GetSelectedFrameIds(MapInfoApplication, window.WindowId);
-			var curretnPage = LayoutHelper.GetLayoutCurrentPage(MapInfoApplication, window.WindowId);
+			var currentPage = LayoutHelper.GetLayoutCurrentPage(MapInfoApplication, window.WindowId);
 			// First() throws when nothing is selected. A frame id of 0 stops the command.
 			var frameId = selectedFrameIds.First();
 			if (frameId == 0)
@@ -265,14 +265,14 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			// to frame to window holds, the legend dialog targets that map window. Otherwise it
 			// falls back to the layout window.
 			var mapperFrameAssociationId = MapInfoApplication.EvalMapBasicCommand(
-				$"LayoutItemMetadataValue({window.WindowId},{curretnPage}, {frameId},\"MapperFrameAssociationId\")");
+				$"LayoutItemMetadataValue({window.WindowId},{currentPage}, {frameId},\"MapperFrameAssociationId\")");
 			if (string.IsNullOrEmpty(mapperFrameAssociationId))
 				validMapCross = false;
 
 			var associatedMFrameId = 0;
 			if (validMapCross)
 			{
-				associatedMFrameId = LayoutHelper.GetAssociatedMapperFrameId(MapInfoApplication, window.WindowId, curretnPage, mapperFrameAssociationId);
+				associatedMFrameId = LayoutHelper.GetAssociatedMapperFrameId(MapInfoApplication, window.WindowId, currentPage, mapperFrameAssociationId);
 				if (associatedMFrameId == 0)
 					validMapCross = false;
 			}
@@ -282,7 +282,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			{
 				// Item 5 of LayoutPageItemInfo is taken as the window id shown in the frame, and 0
 				// means no window.
-				mapperWindow = MapInfoApplication.EvalMapBasicCommand($"LayoutPageItemInfo({window.WindowId},{curretnPage},{associatedMFrameId},5)");
+				mapperWindow = MapInfoApplication.EvalMapBasicCommand($"LayoutPageItemInfo({window.WindowId},{currentPage},{associatedMFrameId},5)");
 				if (string.IsNullOrEmpty(mapperWindow) || Convert.ToInt32(mapperWindow) == 0)
 					validMapCross = false;
 			}
@@ -637,8 +637,8 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			if (Convert.ToInt32(mapperWindow) == 0)
 				return;
 
-			var assoicatedMapperTitle = MapInfoApplication.EvalMapBasicCommand($"WindowInfo({mapperWindow},1)");
-			var title = string.Format(Resource.Command_InsertLegend_Label, assoicatedMapperTitle);
+			var associatedMapperTitle = MapInfoApplication.EvalMapBasicCommand($"WindowInfo({mapperWindow},1)");
+			var title = string.Format(Resource.Command_InsertLegend_Label, associatedMapperTitle);
 			_insertLegendMenuItem = contextMenu.Controls.Add("InsertLegendMenuItem", title, ControlType.StaticMenuItem) as IContextMenuMenuItem;
 
 			if (_insertLegendMenuItem != null)
@@ -1160,7 +1160,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 			RefreshTemplateGalleryControl();
 		}
 
-		private void MapInfoEvent_LayouFrameChanged(object sender, LayoutFrameChangedEventArgs e)
+		private void MapInfoEvent_LayoutFrameChanged(object sender, LayoutFrameChangedEventArgs e)
 		{
 			if (e != null && MapInfoApplication != null && e.WindowInfo != null)
 			{
