@@ -389,7 +389,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 
         public bool ShowSaveTemplateDialog(LayoutTemplateFiles templateFiles, string templatesFolderPath, string title, IMapInfoPro application, ref string templateName, ref string templateDescription, bool bPublish)
         {
-            bool isTemplateAlreadyExist = false;
+            bool isNameAccepted = false;
             SaveTemplateDialogViewModel dialogViewModel = null;
 
             // keep track of the old name and description
@@ -413,7 +413,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
                     return false;
                 }
 
-                isTemplateAlreadyExist = true;
+                isNameAccepted = true;
                 if (bPublish || dialogViewModel.Name != templateName)
                 {
                     var temp = templateFiles.FirstOrDefault(item => string.Compare(item.TemplateName, dialogViewModel.Name, StringComparison.OrdinalIgnoreCase) == 0);
@@ -429,11 +429,11 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
                         }
                         else
                         {
-                            isTemplateAlreadyExist = false; // let the user specify a different name
+                            isNameAccepted = false; // let the user specify a different name
                         }
                     }
                 }
-            } while (!isTemplateAlreadyExist);
+            } while (!isNameAccepted);
 
             // update template name and description
             templateName = dialogViewModel.Name;
@@ -585,7 +585,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
                 string fromDirectoryPath = TemplateTypeToFolderPath(templateFile.Type);
                 var fromXmlFilePath = Path.Combine(fromDirectoryPath, templateFile.XmlFileName);
                 var fromTemplateFilePath = Path.Combine(fromDirectoryPath, templateFile.FileName);
-                var toThumbnailPath = Path.Combine(fromDirectoryPath, templateFile.TemplateFolderPath);
+                var fromThumbnailPath = Path.Combine(fromDirectoryPath, templateFile.TemplateFolderPath);
 
                 var saveTemplatePath = Path.Combine(sharedDirectoryPath, templateFile.TemplateFolderPath);
                 var toXmlFilePath = Path.Combine(sharedDirectoryPath, templateFile.XmlFileName);
@@ -622,7 +622,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
                 //copy file
                 File.Copy(fromXmlFilePath, toXmlFilePath, true);
                 File.Copy(fromTemplateFilePath, toTemplateFilePath, true);
-                LayoutHelper.DirectoryCopy(toThumbnailPath, saveTemplatePath, true);
+                LayoutHelper.DirectoryCopy(fromThumbnailPath, saveTemplatePath, true);
 
                 AddTemplateFile(new TemplateFile
                 {

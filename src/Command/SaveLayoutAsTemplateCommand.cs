@@ -188,9 +188,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
             int layoutwindowId = LayoutHelper.GetActiveLayoutwindow(_application).WindowId;
             int pageNumber = LayoutHelper.GetLayoutCurrentPage(_application, layoutwindowId);
             LayoutHelper.SetCurrentPage(_application, layoutwindowId, 1);
-            var absoluteThumbnailPath = LayoutTemplateFileManager.Instance.GenerateThumbnail(templateFolderPath, fileName, layoutwindowId, _application);
+            var relativeThumbnailPath = LayoutTemplateFileManager.Instance.GenerateThumbnail(templateFolderPath, fileName, layoutwindowId, _application);
             LayoutHelper.SetCurrentPage(_application, layoutwindowId, pageNumber);
-            return absoluteThumbnailPath;
+            return relativeThumbnailPath;
         }
 
         /// <summary>
@@ -290,9 +290,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
    
         private void SaveLayoutAsTemplate()
         {
-            bool isFileSaved = false;
+            bool isNameAccepted = false;
             _templateFolderPath = null;
-            bool bOverride = false;
+            bool bOverwrite = false;
             SaveTemplateDialogViewModel dialogViewModel = null;
             string name = "";
             string description = "";
@@ -360,22 +360,22 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                         {
                             return;
                         }
-                        // bOverride lets the new lay file take the removed template's file name.
+                        // bOverwrite lets the new lay file take the removed template's file name.
                         // Without it, the existing-file check below would rename the new file.
-                        bOverride = true;
-                        isFileSaved = true;
+                        bOverwrite = true;
+                        isNameAccepted = true;
                     }
                 }
                 else
                 {
-                    isFileSaved = true;
+                    isNameAccepted = true;
                 }
 
-            } while (!isFileSaved);
+            } while (!isNameAccepted);
 
             // When a file already exists under this name but no overwrite was confirmed, a unique
             // file name is chosen instead of replacing the file.
-            if (File.Exists(dialogViewModel.FullFilePath) && !bOverride)
+            if (File.Exists(dialogViewModel.FullFilePath) && !bOverwrite)
             {
                 dialogViewModel.FileName = LayoutHelper.GetUniqueFileName(dialogViewModel.FileName);
 
@@ -471,25 +471,23 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
         {
             // Window attribute 22 picks the orientation. A value of 2 gives Landscape, and 1, any
             // other value or an empty result keeps Portrait.
-            var strLayoutPOrientation = 1;
-            const string defaultPrinter = "Portrait";
-            var printerName = defaultPrinter;
-            var papersize = LayoutHelper.GetWindowInfo(_application, windowId, 22);
-            if (!string.IsNullOrEmpty(papersize))
+            var orientation = 1;
+            const string defaultOrientation = "Portrait";
+            var orientationName = defaultOrientation;
+            var orientationInfo = LayoutHelper.GetWindowInfo(_application, windowId, 22);
+            if (!string.IsNullOrEmpty(orientationInfo))
             {
-                strLayoutPOrientation = Convert.ToInt32(papersize);
-                if (strLayoutPOrientation == 1)
+                orientation = Convert.ToInt32(orientationInfo);
+                if (orientation == 1)
                 {
-                    printerName = defaultPrinter;
+                    orientationName = defaultOrientation;
                 }
-                else if (strLayoutPOrientation == 2)
+                else if (orientation == 2)
                 {
-                    printerName = "Landscape";
+                    orientationName = "Landscape";
                 }
             }
-            // papersize is reused at this point: it held the orientation before and now holds the
-            // paper size from attribute 24.
-            papersize = LayoutHelper.GetWindowInfo(_application, windowId, 24);
+            var papersize = LayoutHelper.GetWindowInfo(_application, windowId, 24);
             var name = LayoutHelper.GetWindowInfo(_application, windowId, 21);
             var copy = LayoutHelper.GetWindowInfo(_application, windowId, 23);
             var left = LayoutHelper.GetWindowInfo(_application, windowId, 25);
@@ -506,9 +504,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
             {
                 printer += string.Format(" Name \"{0}\"", name);
             }
-            if (!string.IsNullOrEmpty(printerName))
+            if (!string.IsNullOrEmpty(orientationName))
             {
-                printer += string.Format(" Orientation {0}", printerName);
+                printer += string.Format(" Orientation {0}", orientationName);
             }
             if (!string.IsNullOrEmpty(copy))
             {
@@ -716,8 +714,8 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
         /// <param name="pageIndex">Index of the page.</param>
         private void AppendLayoutItemText(StringBuilder templateFile, int layoutWindowId, int itemId, int pageIndex)
         {
-            string textAngle = _application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2}, 13),4)", layoutWindowId, pageIndex, itemId));
-            string characterSpacing = _application.EvalMapBasicCommand(string.Format("LayoutPageItemInfo({0},{1},{2},18)", layoutWindowId, pageIndex, itemId));
+            string characterSpacing = _application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2}, 13),4)", layoutWindowId, pageIndex, itemId));
+            string textAngle = _application.EvalMapBasicCommand(string.Format("LayoutPageItemInfo({0},{1},{2},18)", layoutWindowId, pageIndex, itemId));
             string textJustify = GetLayoutItemTextJustify(layoutWindowId, itemId, pageIndex);
             string penString = GetLayoutItemPenString(layoutWindowId, itemId, pageIndex);
             string brushString = GetLayoutItemBrushString(layoutWindowId, itemId, pageIndex);
@@ -730,12 +728,11 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
             templateFile.AppendLine(2, GetLayoutItemShapePosition(layoutWindowId, itemId, pageIndex));
             templateFile.AppendLine(2, GetLayoutItemFontText(layoutWindowId, itemId, pageIndex));
 
-            // The names are crossed over here. textAngle holds ObjectInfo attribute 4, which is
-            // written as Spacing and left out when it is "1". characterSpacing holds item
-            // attribute 18, which is written as Angle and left out when it is "0".
-            if (!string.Equals(textAngle, "1", StringComparison.InvariantCultureIgnoreCase))
+            // Spacing, from ObjectInfo attribute 4, is left out when it is "1". Angle, from item
+            // attribute 18, is left out when it is "0".
+            if (!string.Equals(characterSpacing, "1", StringComparison.InvariantCultureIgnoreCase))
             {
-                templateFile.AppendLine(2, string.Format("Spacing {0}", textAngle));
+                templateFile.AppendLine(2, string.Format("Spacing {0}", characterSpacing));
             }
 
             // The comparison is case-sensitive and matches the exact text GetLayoutItemTextJustify
@@ -745,9 +742,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                 templateFile.AppendLine(2, textJustify);
             }
 
-            if (!string.Equals(characterSpacing, "0", StringComparison.InvariantCultureIgnoreCase))
+            if (!string.Equals(textAngle, "0", StringComparison.InvariantCultureIgnoreCase))
             {
-                templateFile.AppendLine(2, string.Format("Angle {0}", characterSpacing));
+                templateFile.AppendLine(2, string.Format("Angle {0}", textAngle));
             }
 
             // Pen and brush are written together whenever either one differs from the exact
@@ -845,9 +842,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                 case ObjectType.Pline:
                     // The node count from attribute 20 is written first, followed by that many
                     // nodes read with index 1. Coordinates are written with 4 decimals.
-                    int arcNumber = Convert.ToInt32(_application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2},13),20)", layoutWindowId, pageIndex, itemId)));
-                    templateFile.AppendLine(string.Format("Create Pline {0}", arcNumber));
-                    for (int count = 1; count <= arcNumber; count++)
+                    int nodeCount = Convert.ToInt32(_application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2},13),20)", layoutWindowId, pageIndex, itemId)));
+                    templateFile.AppendLine(string.Format("Create Pline {0}", nodeCount));
+                    for (int count = 1; count <= nodeCount; count++)
                     {
                         var x = LayoutHelper.DoubleToMbString(_application.EvalMapBasicCommand(string.Format("ObjectNodeX(LayoutPageItemInfo({0}, {1}, {2},13),1,{3})", layoutWindowId, pageIndex, itemId, count)),
                             4);
@@ -867,18 +864,18 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                 case ObjectType.RoundRect:
                     // The corner value is ObjectGeography attribute 5, made positive and written
                     // with 3 decimals.
-                    var height = Math.Abs(LayoutHelper.StringToDouble(_application.EvalMapBasicCommand(string.Format("ObjectGeography(LayoutPageItemInfo({0}, {1}, {2}, 13), 5)", layoutWindowId, pageIndex, itemId))));
-                    templateFile.AppendLine("Create Roundrect " + GetLayoutItemShapePosition(layoutWindowId, itemId, pageIndex) + string.Format(" {0}", LayoutHelper.DoubleToMbString(height, 3)));
+                    var rounding = Math.Abs(LayoutHelper.StringToDouble(_application.EvalMapBasicCommand(string.Format("ObjectGeography(LayoutPageItemInfo({0}, {1}, {2}, 13), 5)", layoutWindowId, pageIndex, itemId))));
+                    templateFile.AppendLine("Create Roundrect " + GetLayoutItemShapePosition(layoutWindowId, itemId, pageIndex) + string.Format(" {0}", LayoutHelper.DoubleToMbString(rounding, 3)));
                     templateFile.AppendLine(2, GetLayoutItemBrushString(layoutWindowId, itemId, pageIndex));
                     break;
                 case ObjectType.Region:
                     // A region is written as the count from attribute 21, then the node count,
                     // then the nodes, brush and centroid in that order.
-                    int paramters = Convert.ToInt32(_application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2}, 13),21)", layoutWindowId, pageIndex, itemId)));
-                    templateFile.AppendLine(string.Format("Create Region {0}", paramters));
-                    arcNumber = Convert.ToInt32(_application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2},13),20)", layoutWindowId, pageIndex, itemId)));
-                    templateFile.AppendLine(2, arcNumber.ToString());
-                    for (int count = 1; count <= arcNumber; count++)
+                    int polygonCount = Convert.ToInt32(_application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2}, 13),21)", layoutWindowId, pageIndex, itemId)));
+                    templateFile.AppendLine(string.Format("Create Region {0}", polygonCount));
+                    nodeCount = Convert.ToInt32(_application.EvalMapBasicCommand(string.Format("ObjectInfo(LayoutPageItemInfo({0}, {1}, {2},13),20)", layoutWindowId, pageIndex, itemId)));
+                    templateFile.AppendLine(2, nodeCount.ToString());
+                    for (int count = 1; count <= nodeCount; count++)
                     {
                         var x = LayoutHelper.DoubleToMbString(_application.EvalMapBasicCommand(string.Format("ObjectNodeX(LayoutPageItemInfo({0}, {1}, {2},13),1,{3})", layoutWindowId, pageIndex, itemId, count)),
                             4);
@@ -1128,13 +1125,13 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                 int mapId = Convert.ToInt32(legendForWindowID);
                 if(mapId!=0)
                 { 
-                    int temp = 0;
-                    var frameId = LayoutHelper.GetFrameIdFromMapWindowId(_application, layoutWindowId, mapId, out temp);
+                    int mapperPageIndex = 0;
+                    var frameId = LayoutHelper.GetFrameIdFromMapWindowId(_application, layoutWindowId, mapId, out mapperPageIndex);
                     if(frameId!=-1)
                     {
-                        // temp comes from the frame lookup and is passed where the mapper call
-                        // passes the page index.
-                        string frameUniqueId = LayoutHelper.GetFrameUniqueId(_application, layoutWindowId, frameId, temp);
+                        // The page index comes from the frame lookup, as the mapper frame's own
+                        // page index does in AppendLayoutItemMapper.
+                        string frameUniqueId = LayoutHelper.GetFrameUniqueId(_application, layoutWindowId, frameId, mapperPageIndex);
                         if(!string.IsNullOrEmpty(frameUniqueId))
                         {
                             createFrameParams += string.Format(" Setkey \"{0}\" To \"{1}\" ", "MapperFrameAssociationId", frameUniqueId);
@@ -1432,17 +1429,17 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
             var width = _application.EvalMapBasicCommand(string.Format("LayoutPageItemInfo({0},{1},{2},3)", layoutWindowId, pageIndex, itemId));
             var height = _application.EvalMapBasicCommand(string.Format("LayoutPageItemInfo({0},{1},{2},4)", layoutWindowId, pageIndex, itemId));
        
-            var doubleWidth = LayoutHelper.StringToDouble(positionX) + LayoutHelper.StringToDouble(width);
-            var doubleHeight = LayoutHelper.StringToDouble(positionY) + LayoutHelper.StringToDouble(height);
+            var rightEdge = LayoutHelper.StringToDouble(positionX) + LayoutHelper.StringToDouble(width);
+            var bottomEdge = LayoutHelper.StringToDouble(positionY) + LayoutHelper.StringToDouble(height);
 
             string x = LayoutHelper.DoubleToMbString(positionX, 4);
             string y = LayoutHelper.DoubleToMbString(positionY, 4);
 
-            string xWidth = LayoutHelper.DoubleToMbString(doubleWidth, 4);
-            string yHeight = LayoutHelper.DoubleToMbString(doubleHeight, 4);
+            string rightDec = LayoutHelper.DoubleToMbString(rightEdge, 4);
+            string bottomDec = LayoutHelper.DoubleToMbString(bottomEdge, 4);
 
 
-            return string.Format("({0},{1}) ({2}, {3})", x, y, xWidth, yHeight);
+            return string.Format("({0},{1}) ({2}, {3})", x, y, rightDec, bottomDec);
         }
 
         /// <summary>
