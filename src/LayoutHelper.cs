@@ -837,9 +837,9 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate
 					if (frameType != null)
 					{
 						var itemName =
-							Convert.ToString(application.EvalMapBasicCommand(
+							application.EvalMapBasicCommand(
 								String.Format("LayoutPageItemInfo({0}, {1}, {2}, 14)", layoutWindowId, i,
-									itemindex)));
+									itemindex));
 						if (!string.IsNullOrEmpty(itemName))
 						{
 							curNameList.Add(itemName);

@@ -129,9 +129,8 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
                         var layFileFullPath = Path.Combine(zipFolder, dialogViewModel.FileNameWithExtension);
                         var templateFolderPath = Path.Combine(zipFolder, dialogViewModel.FileName);
                         CreateLayFile(layFileFullPath, templateFolderPath);
-                        var relativeTemplateFolderPath = Path.Combine(zipFolder, dialogViewModel.FileName);
 
-                        var relativeThumbnailPath = CreateThumbnail(relativeTemplateFolderPath, dialogViewModel.FileName);
+                        var relativeThumbnailPath = CreateThumbnail(templateFolderPath, dialogViewModel.FileName);
                         TemplateFile templateFile = new TemplateFile
                         {
                             ThumbnailPath = relativeThumbnailPath,
@@ -657,12 +656,12 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
             {
                 Directory.CreateDirectory(customFrameFolderPath);
             }
-            var path = _application.EvalMapBasicCommand(string.Format("SaveLayoutItemCustomFrameFiles({0},{1}, {2},\"{3}\" ) ", layoutWindowId, pageIndex, itemId, customFrameFolderPath));
+            var filesSaved = _application.EvalMapBasicCommand(string.Format("SaveLayoutItemCustomFrameFiles({0},{1}, {2},\"{3}\" ) ", layoutWindowId, pageIndex, itemId, customFrameFolderPath));
             // A null result ends the method. Only the exact result "T" goes on to write the frame.
-            if ((path is string == false))
+            if (filesSaved == null)
                 return;
 
-            if (Convert.ToString(path) == "T")
+            if (filesSaved == "T")
             {
                 var generatedLayoutCustomFrameFilePath = GetfileName(customFrameFolderPath, ".mlcf");
                 var generatedLayoutCustomFrameViewFilePath = GetfileName(customFrameFolderPath, ".xps");
@@ -1258,7 +1257,7 @@ namespace MapInfo.MelsaNex.Samples.LayoutTemplate.Command
         /// <returns></returns>
         private string GetUnit()
         {
-            return _application.EvalMapBasicCommand(string.Format("SessionInfo(4)"));
+            return _application.EvalMapBasicCommand("SessionInfo(4)");
         }
         /// <summary>
         /// Gets the units text.
